@@ -68,8 +68,10 @@ namespace KGnDiusuBD
             // failure.
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel reference without closing the previous one. Every later call
-            // goes through the new channel.
+            // Aborts the previous channel when it is faulted, and replaces it. Every later call goes
+            // through the new channel.
+            if (com != null && ((IClientChannel)com).State == CommunicationState.Faulted)
+                ((IClientChannel)com).Abort();
             com = (new ServiceWrapper<IKGnDiusuWCF>(valueA, valueB)).Channel;
         }
 
@@ -88,6 +90,7 @@ namespace KGnDiusuBD
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             object Result;
+            DateTime ldtInicio = DateTime.Now;
 
             try
             {
@@ -115,7 +118,13 @@ namespace KGnDiusuBD
             }
             catch (System.TimeoutException e)
             {
+                // Once the whole operation timeout has run, the server may already have applied the
+                // updates, so they are not sent again. An earlier timeout is how Mono's WCF reports a
+                // lost session, and is retried.
+                bool lbVencido = DateTime.Now - ldtInicio >= ((IContextChannel)com).OperationTimeout;
                 InicializaServer();
+                if (lbVencido)
+                    throw new COMException(e.GetType().FullName + Message);
                 Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (Result == null) return System.DBNull.Value;
                 return Result;
@@ -543,6 +552,7 @@ namespace KGnDiusuBD
 
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
+            DateTime ldtInicio = DateTime.Now;
             try
             {
                 object[] arrPrograma = (object[])pDataIN; ;
@@ -566,7 +576,11 @@ namespace KGnDiusuBD
             }
             catch (System.TimeoutException e)
             {
+                // As in AS_ApplyUpdates: not run again once the whole operation timeout has run.
+                bool lbVencido = DateTime.Now - ldtInicio >= ((IContextChannel)com).OperationTimeout;
                 InicializaServer();
+                if (lbVencido)
+                    throw new COMException(e.GetType().FullName + "  " + Message);
                 object[] arrPrograma = (object[])pDataIN; ;
                 object[] objParams;
                 int lintResultado = com.EjecutarSQL(arrPrograma, out objParams, out pStError);

@@ -1,7 +1,9 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using AppServer;
 using KGnDiusuBD;
 using Xunit;
@@ -217,6 +219,36 @@ namespace Tests
                 Assert.Equal(1, kg.EjecutarSQL(new object[] { "select * from inexistente" }, out filas, out error));
                 Assert.Contains("no such table: inexistente", error);
             }
+        }
+
+        [Fact]
+        public void TiempoAgotado_ReconectaSinRepetirLosCambios()
+        {
+            // A server of its own: Mono's keeps the sessions whose client timed out, and then drops a
+            // new connection that comes from one of their ports.
+            int propio = PuertoLibre();
+            ServidorAplicacion lento = new ServidorAplicacion(propio);
+            using (KGnDiusu kg = new KGnDiusu())
+            {
+                kg.Set_Appserver("net.tcp://localhost:" + propio, "KGnDiusuWCF");
+                object filas;
+                string error;
+                kg.ProgramLogin(new object[] { "ana", "clave" }, out filas, out error);
+                // Each insert into lentos keeps the server busy for a few seconds, longer than the client waits.
+                Sql(kg, "create table lentos (id); create table numeros (n); insert into numeros with recursive c(x) as (select 1 union all select x + 1 from c where x < 500) select x from c; "
+                    + "create trigger lento after insert on lentos begin select count(*) from numeros a, numeros b, numeros c; end");
+                FieldInfo com = typeof(KGnDiusu).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance);
+                ((IContextChannel)com.GetValue(kg)).OperationTimeout = TimeSpan.FromMilliseconds(500);
+                COMException e = Assert.Throws<COMException>(() => kg.EjecutarSQL(new object[] { "insert into lentos values (1)" }, out filas, out error));
+                Assert.Equal("System.TimeoutException  " + Inactividad, e.Message);
+                ((IContextChannel)com.GetValue(kg)).OperationTimeout = TimeSpan.FromMilliseconds(500);
+                int errores;
+                object dueno = null;
+                e = Assert.Throws<COMException>(() => kg.AS_ApplyUpdates("lentos", new object[] { new object[] { 2 } }, -1, out errores, ref dueno));
+                Assert.Equal("System.TimeoutException" + Inactividad, e.Message);
+                Assert.Equal(new object[] { new object[] { 1L }, new object[] { 2L } }, Sql(kg, "select * from lentos"));
+            }
+            lento.Close();
         }
 
         [Fact]
