@@ -32,10 +32,10 @@ namespace Tests
             return libre;
         }
 
-        private static KGnDiusu Conectar(string clave = "clave")
+        private static KGnDiusu Conectar(string clave = "clave", int otroPuerto = 0)
         {
             KGnDiusu kg = new KGnDiusu();
-            kg.Set_Appserver("net.tcp://localhost:" + puerto, "KGnDiusuWCF");
+            kg.Set_Appserver("net.tcp://localhost:" + (otroPuerto == 0 ? puerto : otroPuerto), "KGnDiusuWCF");
             object datos;
             string error;
             kg.ProgramLogin(new object[] { "ana", clave }, out datos, out error);
@@ -228,17 +228,15 @@ namespace Tests
             // new connection that comes from one of their ports.
             int propio = PuertoLibre();
             ServidorAplicacion lento = new ServidorAplicacion(propio);
-            using (KGnDiusu kg = new KGnDiusu())
+            using (KGnDiusu kg = Conectar("clave", propio))
             {
-                kg.Set_Appserver("net.tcp://localhost:" + propio, "KGnDiusuWCF");
-                object filas;
-                string error;
-                kg.ProgramLogin(new object[] { "ana", "clave" }, out filas, out error);
                 // Each insert into lentos keeps the server busy for a few seconds, longer than the client waits.
                 Sql(kg, "create table lentos (id); create table numeros (n); insert into numeros with recursive c(x) as (select 1 union all select x + 1 from c where x < 500) select x from c; "
                     + "create trigger lento after insert on lentos begin select count(*) from numeros a, numeros b, numeros c; end");
                 FieldInfo com = typeof(KGnDiusu).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance);
                 ((IContextChannel)com.GetValue(kg)).OperationTimeout = TimeSpan.FromMilliseconds(500);
+                object filas;
+                string error;
                 COMException e = Assert.Throws<COMException>(() => kg.EjecutarSQL(new object[] { "insert into lentos values (1)" }, out filas, out error));
                 Assert.Equal("System.TimeoutException  " + Inactividad, e.Message);
                 ((IContextChannel)com.GetValue(kg)).OperationTimeout = TimeSpan.FromMilliseconds(500);
