@@ -470,10 +470,10 @@ namespace KGnDiusuBD
         {
             try
             {
-                object[] arrPrograma = (object[])pArrPrograma; ;
-                object[] objParams;
-                com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out objParams);
-                pDataOUT = objParams;
+                object[] arrPrograma = (object[])pArrPrograma;
+                object[] data_out;
+                com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out data_out);
+                pDataOUT = data_out;
             }
             catch (FaultException e)
             {
@@ -499,8 +499,8 @@ namespace KGnDiusuBD
         {
             try
             {
-                object[] arrPrograma = (object[])pDataIN; ;
-                int lintResultado = com.GenerarRMT(arrPrograma);
+                object[] data_in = (object[])pDataIN;
+                int lintResultado = com.GenerarRMT(data_in);
                 return lintResultado;
             }
             catch (FaultException e)
@@ -555,10 +555,10 @@ namespace KGnDiusuBD
             DateTime ldtInicio = DateTime.Now;
             try
             {
-                object[] arrPrograma = (object[])pDataIN; ;
-                object[] objParams;
-                int lintResultado = com.EjecutarSQL(arrPrograma, out objParams, out pStError);
-                pDataOUT = objParams;
+                object[] data_in = (object[])pDataIN;
+                object[] data_out;
+                int lintResultado = com.EjecutarSQL(data_in, out data_out, out pStError);
+                pDataOUT = data_out;
                 return lintResultado;
             }
             catch (FaultException e)
@@ -568,10 +568,10 @@ namespace KGnDiusuBD
             catch (System.ServiceModel.CommunicationException e)
             {
                 InicializaServer();
-                object[] arrPrograma = (object[])pDataIN; ;
-                object[] objParams;
-                int lintResultado = com.EjecutarSQL(arrPrograma, out objParams, out pStError);
-                pDataOUT = objParams;
+                object[] data_in = (object[])pDataIN;
+                object[] data_out;
+                int lintResultado = com.EjecutarSQL(data_in, out data_out, out pStError);
+                pDataOUT = data_out;
                 return lintResultado;
             }
             catch (System.TimeoutException e)
@@ -581,10 +581,10 @@ namespace KGnDiusuBD
                 InicializaServer();
                 if (lbVencido)
                     throw new COMException(e.GetType().FullName + "  " + Message);
-                object[] arrPrograma = (object[])pDataIN; ;
-                object[] objParams;
-                int lintResultado = com.EjecutarSQL(arrPrograma, out objParams, out pStError);
-                pDataOUT = objParams;
+                object[] data_in = (object[])pDataIN;
+                object[] data_out;
+                int lintResultado = com.EjecutarSQL(data_in, out data_out, out pStError);
+                pDataOUT = data_out;
                 return lintResultado;
             }
             catch (Exception e)
