@@ -72,7 +72,7 @@ namespace KGnDiusuBD
             // through the new channel.
             if (com != null && ((IClientChannel)com).State == CommunicationState.Faulted)
                 ((IClientChannel)com).Abort();
-            com = (new ServiceWrapper<IKGnDiusuWCF>(valueA, valueB)).Channel;
+            com = new ServiceWrapper<IKGnDiusuWCF>(valueA, valueB).Channel;
         }
 
 
@@ -107,7 +107,7 @@ namespace KGnDiusuBD
             {
                 throw new COMException(e.Message);
             }
-            catch (System.ServiceModel.CommunicationException e)
+            catch (System.ServiceModel.CommunicationException)
             {
                 // Reconnects once and retries once. The retry runs inside the catch, so a second
                 // failure leaves the method as the original .NET exception, not as a COMException.
@@ -174,14 +174,14 @@ namespace KGnDiusuBD
             {
                 throw new COMException(e.Message);
             }
-            catch (System.ServiceModel.CommunicationException e)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objParams, ref OwnerData);
                 Params = "";
                 return res;
             }
-            catch (System.TimeoutException e)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 res = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objParams, ref OwnerData);
@@ -218,7 +218,7 @@ namespace KGnDiusuBD
             {
                 throw new COMException(e.Message);
             }
-            catch (System.ServiceModel.CommunicationException e)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, objParams);
@@ -243,7 +243,7 @@ namespace KGnDiusuBD
             {
                 throw new COMException(e.Message);
             }
-            catch (System.ServiceModel.CommunicationException e)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -268,7 +268,7 @@ namespace KGnDiusuBD
             {
                 throw new COMException(e.Message);
             }
-            catch (System.ServiceModel.CommunicationException e)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -293,7 +293,7 @@ namespace KGnDiusuBD
             {
                 throw new COMException(e.Message);
             }
-            catch (System.ServiceModel.CommunicationException e)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -500,8 +500,7 @@ namespace KGnDiusuBD
             try
             {
                 object[] data_in = (object[])pDataIN;
-                int lintResultado = com.GenerarRMT(data_in);
-                return lintResultado;
+                return com.GenerarRMT(data_in);
             }
             catch (FaultException e)
             {
@@ -565,7 +564,7 @@ namespace KGnDiusuBD
             {
                 throw new COMException(e.Message);
             }
-            catch (System.ServiceModel.CommunicationException e)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 object[] data_in = (object[])pDataIN;
